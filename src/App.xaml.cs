@@ -1,0 +1,5 @@
+using System.Windows;
+
+namespace VSteerReceiver;
+
+public partial class App : Application { }
