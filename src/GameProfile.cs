@@ -72,6 +72,7 @@ public class GameProfile : INotifyPropertyChanged
     {
         Steer = s.Steer, AxisY = s.AxisY, LookX = s.LookX, LookY = s.LookY,
         AccelAxis = s.AccelAxis, BrakeAxis = s.BrakeAxis, Handbrake = s.Handbrake,
+        AccelBtn = s.AccelBtn, BrakeBtn = s.BrakeBtn,
         Horn = s.Horn, Camera = s.Camera, DpadLeft = s.DpadLeft, DpadRight = s.DpadRight,
         Menu = s.Menu, Enter = s.Enter, Map = s.Map, Nitro = s.Nitro,
         Custom1 = s.Custom1, Custom2 = s.Custom2, Custom3 = s.Custom3,
