@@ -293,7 +293,12 @@ namespace VSteerReceiver
                 // this once on an empty list.
                 foreach (var p in list) Profiles.Add(p);
             }
-            catch { /* first-run or corrupt file */ }
+            catch
+            {
+                // The file exists but can't be read or parsed: it is moved aside, so the defaults
+                // saved next don't overwrite the user's profiles.
+                try { File.Move(SavePath, $"{SavePath}.{DateTime.Now:yyyyMMddHHmmss}.bak"); } catch { }
+            }
         }
     }
 }

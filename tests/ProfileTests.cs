@@ -47,6 +47,8 @@ public class ProfileTests
         Directory.CreateDirectory(Path.GetDirectoryName(SavePath)!);
         File.WriteAllText(SavePath, "{ not json");
         Assert.Equal(7, new ProfileManager().Profiles.Count);
+        var keptAside = Directory.GetFiles(Path.GetDirectoryName(SavePath)!, "profiles.json.*.bak");
+        Assert.Equal("{ not json", File.ReadAllText(Assert.Single(keptAside)));
         Assert.Equal(7, new ProfileManager().Profiles.Count);
     }
 
