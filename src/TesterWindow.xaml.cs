@@ -43,26 +43,26 @@ namespace VSteerReceiver
             {
                 // A control that the current mapping presses is filled black, and an idle one
                 // stays white, matching the trigger shading below.
-                var bgBrush = Brushes.Black;
-                var pressedBrush = Brushes.White;
+                var pressedBrush = Brushes.Black;
+                var idleBrush = Brushes.White;
 
                 // Face buttons
-                BtnA.Fill = IsBtn(XboxButtonTarget.A) ? bgBrush : pressedBrush;
-                BtnB.Fill = IsBtn(XboxButtonTarget.B) ? bgBrush : pressedBrush;
-                BtnX.Fill = IsBtn(XboxButtonTarget.X) ? bgBrush : pressedBrush;
-                BtnY.Fill = IsBtn(XboxButtonTarget.Y) ? bgBrush : pressedBrush;
+                BtnA.Fill = IsBtn(XboxButtonTarget.A) ? pressedBrush : idleBrush;
+                BtnB.Fill = IsBtn(XboxButtonTarget.B) ? pressedBrush : idleBrush;
+                BtnX.Fill = IsBtn(XboxButtonTarget.X) ? pressedBrush : idleBrush;
+                BtnY.Fill = IsBtn(XboxButtonTarget.Y) ? pressedBrush : idleBrush;
 
                 // Shoulders
-                BtnLB.Fill = IsBtn(XboxButtonTarget.LB) ? bgBrush : pressedBrush;
-                BtnRB.Fill = IsBtn(XboxButtonTarget.RB) ? bgBrush : pressedBrush;
-                BtnStart.Fill = IsBtn(XboxButtonTarget.Start) ? bgBrush : pressedBrush;
-                BtnBack.Fill = IsBtn(XboxButtonTarget.Back) ? bgBrush : pressedBrush;
+                BtnLB.Fill = IsBtn(XboxButtonTarget.LB) ? pressedBrush : idleBrush;
+                BtnRB.Fill = IsBtn(XboxButtonTarget.RB) ? pressedBrush : idleBrush;
+                BtnStart.Fill = IsBtn(XboxButtonTarget.Start) ? pressedBrush : idleBrush;
+                BtnBack.Fill = IsBtn(XboxButtonTarget.Back) ? pressedBrush : idleBrush;
 
                 // D-Pad
-                BtnDpadUp.Fill = IsBtn(XboxButtonTarget.DPadUp) ? bgBrush : pressedBrush;
-                BtnDpadDown.Fill = IsBtn(XboxButtonTarget.DPadDown) ? bgBrush : pressedBrush;
-                BtnDpadLeft.Fill = IsBtn(XboxButtonTarget.DPadLeft) ? bgBrush : pressedBrush;
-                BtnDpadRight.Fill = IsBtn(XboxButtonTarget.DPadRight) ? bgBrush : pressedBrush;
+                BtnDpadUp.Fill = IsBtn(XboxButtonTarget.DPadUp) ? pressedBrush : idleBrush;
+                BtnDpadDown.Fill = IsBtn(XboxButtonTarget.DPadDown) ? pressedBrush : idleBrush;
+                BtnDpadLeft.Fill = IsBtn(XboxButtonTarget.DPadLeft) ? pressedBrush : idleBrush;
+                BtnDpadRight.Fill = IsBtn(XboxButtonTarget.DPadRight) ? pressedBrush : idleBrush;
 
                 // Sticks
                 float lx = GetAxis(XboxAxisTarget.LeftThumbX);
@@ -79,8 +79,8 @@ namespace VSteerReceiver
                 Canvas.SetLeft(RightStick, 340.2 + rx * 15f);
                 Canvas.SetTop(RightStick, 275.8 + ry * -15f);
 
-                LeftStick.Fill = IsBtn(XboxButtonTarget.LeftThumb) ? bgBrush : pressedBrush;
-                RightStick.Fill = IsBtn(XboxButtonTarget.RightThumb) ? bgBrush : pressedBrush;
+                LeftStick.Fill = IsBtn(XboxButtonTarget.LeftThumb) ? pressedBrush : idleBrush;
+                RightStick.Fill = IsBtn(XboxButtonTarget.RightThumb) ? pressedBrush : idleBrush;
 
                 // Triggers
                 float lt = GetAxis(XboxAxisTarget.LeftTrigger);
