@@ -94,11 +94,10 @@ namespace VSteerReceiver
                     _ => (Xbox360Button?)null
                 };
                 if (xboxBtn == null) return;
-                var btn = xboxBtn;
                 // Xbox360Button is a reference type here, so lookup relies on the library's
                 // equality for its button instances.
-                if (btnStates.ContainsKey(btn)) btnStates[btn] |= pressed;
-                else btnStates[btn] = pressed;
+                if (btnStates.ContainsKey(xboxBtn)) btnStates[xboxBtn] |= pressed;
+                else btnStates[xboxBtn] = pressed;
             }
 
             Merge(map.AccelBtn, state.AccelBtn);
