@@ -182,7 +182,7 @@ namespace VSteerReceiver
         private static short ToThumb(float v, bool bipolar)
         {
             v = bipolar ? Math.Clamp(v, -1f, 1f) : Math.Clamp(v, 0f, 1f);
-            return (short)(v * 32767);
+            return (short)(v * short.MaxValue);
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace VSteerReceiver
         {
             if (bipolar) v = (v + 1f) / 2f;
             v = Math.Clamp(v, 0f, 1f);
-            return (byte)(v * 255);
+            return (byte)(v * byte.MaxValue);
         }
 
         public void Dispose()
